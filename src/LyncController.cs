@@ -172,7 +172,7 @@ namespace elleFen
                 {
                     SetupLyncClient();
                     WireUpEvents();
-                    ClientState = _lyncClient.State;
+                    ClientState = (LyncClientState)_lyncClient.State;
                     ControllerState = LyncControllerState.lcnsInitialised;
                 }
             }
@@ -225,7 +225,7 @@ namespace elleFen
             {
                 if (_lyncClient != null)
                 {
-                    ClientState = _lyncClient.State;
+                    ClientState = (LyncClientState)_lyncClient.State;
                 }
             }
             catch (System.Exception)
@@ -514,7 +514,7 @@ namespace elleFen
 
         public void LyncClient_StateChanged(object sender, ClientStateChangedEventArgs a)
         {
-            ClientState = a.NewState;
+            ClientState = (LyncClientState)a.NewState;
         }
 
         public void LyncClient_ClientDisconnected(object sender, EventArgs a)

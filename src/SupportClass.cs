@@ -37,4 +37,16 @@ namespace elleFen
             this.Y = y;
         }
     }
+
+    [StructLayout(LayoutKind.Sequential)]
+    [Serializable()]
+    public struct WINDOWPLACEMENT
+    {
+        public int length;
+        public int flags;
+        public int showCmd;
+        public POINT minPosition;
+        public POINT maxPosition;
+        public RECT normalPosition;
+    }
 }

@@ -128,7 +128,7 @@ namespace elleFen
                     {
                         // sign in to site on [1..]
                         Site s = SiteList[nSite - 1];
-                        ((MainWindow)this.MainWindow)._controller.BeginSignin(s, false);
+                        ((MainWindow)this.MainWindow).SignInToSite(s);
                     }
             
                 }
@@ -246,7 +246,7 @@ namespace elleFen
             // rehydrate popup commands - superceded with actiondetails
             //
 
-            ActionSet popKeys = new ActionSet(elleFen.Properties.Settings.Default.PopKey);
+            PopKeys = new ActionSet(elleFen.Properties.Settings.Default.PopKey);
          
             //
             // Choose language file to read according to the current language

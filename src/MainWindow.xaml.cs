@@ -187,7 +187,8 @@ namespace elleFen
             else if (e.State == LyncControllerState.lcnsInitialised)
             {
                 warnings.ClearWarning((string)FindResource("main-Warn-NoClient"));
-                if (!argumentsHandled)
+                // The program's own arguments, such as /site=N from the Run entry, once.
+                if (!argumentsHandled && Environment.GetCommandLineArgs().Length > 1)
                 {
                     argumentsHandled = true;
                     ((App)Application.Current).SignalExternalCommandLineArgs(Environment.GetCommandLineArgs());
@@ -234,7 +235,7 @@ namespace elleFen
 
             homeDone = true;
             if (Settings.Default.AutoHomePrompt
-                && MessageBox.Show(this, (string)FindResource("main-AutoHome-Prompt") + " " + home.Name, (string)FindResource("Main-Title"), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+                && MessageBox.Show((string)FindResource("main-AutoHome-Prompt") + " " + home.Name, (string)FindResource("Main-Title"), MessageBoxButton.YesNo) != MessageBoxResult.Yes)
                 return;
             SignInToSite(home);
         }
@@ -292,14 +293,17 @@ namespace elleFen
         {
             SetupDialog setup = new SetupDialog(hotKeyIsGood, showSiteOrTab);
             setup.Owner = this;
+            // The shortcut is let go meanwhile, so that the dialog's test can register it.
+            hotKeyHandler.Dispose();
             if (setup.ShowDialog() == true)
             {
                 ShowSites();
                 Background = GlobalVars.BgColourBrush;
-                hotKeyHandler.Dispose();
                 App.PopKeys = new ActionSet(Settings.Default.PopKey);
-                RegisterPopKey();
             }
+            // The dialog shows a theme while it is chosen; the menu keeps the one saved.
+            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.BgColourBrush;
+            RegisterPopKey();
         }
 
         private void MenuLanguage_Click(object sender, RoutedEventArgs e)

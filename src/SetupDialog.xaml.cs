@@ -635,7 +635,7 @@ namespace elleFen
             for (int n = 0; n < 80; n++)
             {
                 string manualDns = _checkBox[n].IsChecked == true ? ",True," : ",False,";
-                sites.Add(new Site(_siteTextBox[n].Text + "," + _addressTextBox[n].Text + "," + _userNameTextBox[n].Text + "," + _passwordTextBox[n].Password + manualDns + _intURLTextBox[n].Text + "," + _extURLTextBox[n].Text));
+                sites.Add(new Site(Site.Escape(_siteTextBox[n].Text) + "," + Site.Escape(_addressTextBox[n].Text) + "," + Site.Escape(_userNameTextBox[n].Text) + "," + Site.Escape(_passwordTextBox[n].Password) + manualDns + Site.Escape(_intURLTextBox[n].Text) + "," + Site.Escape(_extURLTextBox[n].Text)));
             }
 
             try

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -81,11 +83,19 @@ namespace elleFen
             if (name == string.Empty && address == string.Empty && username == string.Empty) { pass = ""; }
             else { pass = elleFen.DPAPICrypto.Instance.Encrypt(password); }
    
-            // Fields are joined with commas and no escaping, so a comma in any value shifts the
-            // later fields when the line is read back. Seven fields: name, address, user name,
-            // encrypted password, manual flag, internal URL, external URL.
-            return (String.Format("{0},{1},{2},{3},{4},{5},{6}", this.name, this.address, this.username, 
-                pass, this.manualDNS.ToString(), this.intUrl, this.extUrl));
+            // Fields are joined with commas, each comma and backslash in a value escaped with a
+            // backslash. Seven fields: name, address, user name, encrypted password, manual flag,
+            // internal URL, external URL.
+            return (String.Format("{0},{1},{2},{3},{4},{5},{6}", Escape(this.name), Escape(this.address), Escape(this.username), 
+                pass, this.manualDNS.ToString(), Escape(this.intUrl), Escape(this.extUrl)));
+        }
+
+        /// <summary>
+        /// Escapes a value for the comma-separated line, so that the constructor reads it back whole.
+        /// </summary>
+        public static string Escape(string value)
+        {
+            return (value ?? "").Replace("\\", "\\\\").Replace(",", "\\,");
         }
 
         public Site(string SiteAsString)
@@ -100,7 +110,8 @@ namespace elleFen
             intUrl = "";
             extUrl = "";
 
-            string[] parts = SiteAsString.Split(new char[] { ',' });
+            // Split at the commas that no backslash escapes, then drop the escapes.
+            string[] parts = Regex.Split(SiteAsString, @"(?<=(?<!\\)(?:\\\\)*),").Select(part => Regex.Replace(part, @"\\([\\,])", "$1")).ToArray();
             if (parts.Length >= 1 && parts[0] != string.Empty) { this.name = parts[0]; };
             if (parts.Length >= 2 && parts[1] != string.Empty) { this.address = parts[1]; };
             if (parts.Length >= 3 && parts[2] != string.Empty ) { this.username = parts[2]; };

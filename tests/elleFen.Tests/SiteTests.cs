@@ -20,6 +20,20 @@ public class SiteTests
     }
 
     [Fact]
+    public void CommasInTheFieldsSurviveASaveAndReload()
+    {
+        Site site = new Site("") { Name = "Work, London", Address = "me@work.example", Username = "WORK\\me,", Password = "se,cret" };
+
+        Site saved = new Site(site.ConvertToString());
+
+        Assert.Equal("Work, London", saved.Name);
+        Assert.Equal("me@work.example", saved.Address);
+        Assert.Equal("WORK\\me,", saved.Username);
+        Assert.Equal("se,cret", saved.Password);
+        Assert.False(saved.ManualDNS);
+    }
+
+    [Fact]
     public void BlankSiteKeepsAnEmptyPasswordField()
     {
         Assert.Equal(",,,,False,,", new Site("").ConvertToString());

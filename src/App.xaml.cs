@@ -168,47 +168,49 @@ namespace elleFen
                     // if start up is broken repair it
                     //
 
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                    // OpenSubKey returns null if the Run key is missing, which would throw here
-                    // and be caught below.
-                    if (rk.GetValue("elleFen") != null)
+                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
                     {
-                        message += "Auto-start registry key exists\n";
-                        // we have an entry, is it good?
-
-                        Int32 i;
-                        string s = "";    // any params
-
-                        // The entry counts as good when it contains the current executable path
-                        // anywhere, quoted or not.
-                        if (rk.GetValue("elleFen").ToString().Contains(System.Reflection.Assembly.GetExecutingAssembly().Location))
+                        // OpenSubKey returns null if the Run key is missing, which would throw here
+                        // and be caught below.
+                        if (rk.GetValue("elleFen") != null)
                         {
-                            message += "Key is good\n";
+                            message += "Auto-start registry key exists\n";
+                            // we have an entry, is it good?
+
+                            Int32 i;
+                            string s = "";    // any params
+
+                            // The entry counts as good when it contains the current executable path
+                            // anywhere, quoted or not.
+                            if (rk.GetValue("elleFen").ToString().Contains(System.Reflection.Assembly.GetExecutingAssembly().Location))
+                            {
+                                message += "Key is good\n";
+                            }
+                            else
+                            {
+
+                                // LastIndexOf(" /") keeps trailing arguments such as " /site=2 /idle"
+                                // from the old entry when it is rewritten with the new path; a path
+                                // that itself contains " /" would be cut wrongly.
+                                i = rk.GetValue("elleFen").ToString().LastIndexOf(" /");    // does it have parameters on the end? - tweaked parameters for ActionDetails - must make sure the name contains a space!!!
+                                if (i != -1)
+                                {
+                                    s = rk.GetValue("elleFen").ToString().Substring(i);     // keep them
+                                }
+
+                                rk.DeleteValue("elleFen");          // delete and recreate
+                                // The path is quoted so that spaces in it do not split it into
+                                // arguments.
+                                rk.SetValue("elleFen", "\"" + System.Reflection.Assembly.GetExecutingAssembly().Location + "\"" + s );
+                        
+                                message += "Key repaired\n";
+                            }
+
                         }
                         else
                         {
-
-                            // LastIndexOf(" /") keeps trailing arguments such as " /site=2 /idle"
-                            // from the old entry when it is rewritten with the new path; a path
-                            // that itself contains " /" would be cut wrongly.
-                            i = rk.GetValue("elleFen").ToString().LastIndexOf(" /");    // does it have parameters on the end? - tweaked parameters for ActionDetails - must make sure the name contains a space!!!
-                            if (i != -1)
-                            {
-                                s = rk.GetValue("elleFen").ToString().Substring(i);     // keep them
-                            }
-
-                            rk.DeleteValue("elleFen");          // delete and recreate
-                            // The path is quoted so that spaces in it do not split it into
-                            // arguments.
-                            rk.SetValue("elleFen", "\"" + System.Reflection.Assembly.GetExecutingAssembly().Location + "\"" + s );
-                        
-                            message += "Key repaired\n";
+                            message += "Auto-start registry key not found\n";
                         }
-
-                    }
-                    else
-                    {
-                        message += "Auto-start registry key not found\n";
                     }
                 }
                 catch( Exception ex )

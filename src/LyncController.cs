@@ -356,9 +356,11 @@ namespace elleFen
                         // The key is opened writable, and values are only overwritten when they
                         // already exist, so none are created. A missing key makes LyncKey null,
                         // and that is caught.
-                        RegistryKey LyncKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Office\15.0\Lync", true);
-                        if (LyncKey.GetValue("ServerSipUri") != null) LyncKey.SetValue("ServerSipUri", site.Address);
-                        if (LyncKey.GetValue("ServerUsername") != null) LyncKey.SetValue("ServerUsername", site.Username);
+                        using (RegistryKey LyncKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Office\15.0\Lync", true))
+                        {
+                            if (LyncKey.GetValue("ServerSipUri") != null) LyncKey.SetValue("ServerSipUri", site.Address);
+                            if (LyncKey.GetValue("ServerUsername") != null) LyncKey.SetValue("ServerUsername", site.Username);
+                        }
                     }
                     catch { }
 

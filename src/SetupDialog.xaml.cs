@@ -121,8 +121,11 @@ namespace elleFen
 
             try
             {
-                RegistryKey runKey = Registry.CurrentUser.OpenSubKey(RunKeyPath);
-                bool autoStartSet = runKey.GetValue("elleFen") != null;
+                bool autoStartSet;
+                using (RegistryKey runKey = Registry.CurrentUser.OpenSubKey(RunKeyPath))
+                {
+                    autoStartSet = runKey.GetValue("elleFen") != null;
+                }
                 cbxAutoStart.IsEnabled = true;
                 cbxAutoStart.IsChecked = autoStartSet;
             }
@@ -288,16 +291,18 @@ namespace elleFen
                 {
                     try
                     {
-                        RegistryKey runKey = Registry.CurrentUser.OpenSubKey(RunKeyPath, true);
-                        if (cbxAutoStart.IsChecked == true)
+                        using (RegistryKey runKey = Registry.CurrentUser.OpenSubKey(RunKeyPath, true))
                         {
-                            if (runKey.GetValue("elleFen") == null)
-                                runKey.SetValue("elleFen", "\"" + Assembly.GetExecutingAssembly().Location + "\" /tray");
-                        }
-                        else
-                        {
-                            if (runKey.GetValue("elleFen") != null)
-                                runKey.DeleteValue("elleFen");
+                            if (cbxAutoStart.IsChecked == true)
+                            {
+                                if (runKey.GetValue("elleFen") == null)
+                                    runKey.SetValue("elleFen", "\"" + Assembly.GetExecutingAssembly().Location + "\" /tray");
+                            }
+                            else
+                            {
+                                if (runKey.GetValue("elleFen") != null)
+                                    runKey.DeleteValue("elleFen");
+                            }
                         }
                     }
                     catch (Exception)

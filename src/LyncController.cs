@@ -521,9 +521,9 @@ namespace elleFen
 
         public void LyncClient_ClientDisconnected(object sender, EventArgs a)
         {
-            // Drops the client so later calls see it as gone. Its event handlers stay attached,
-            // and Init must run again to reconnect.
-            if (_lyncClient != null) _lyncClient = null;
+            // Detaches and drops the client so later calls see it as gone, and Init must run
+            // again to reconnect.
+            DeInit();
             ClientState = LyncClientState.lcsUnknown;
         }
 

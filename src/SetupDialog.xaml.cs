@@ -808,8 +808,8 @@ namespace elleFen
             }
             catch
             {
-                ImageShortCutOK.Visibility = Visibility.Visible;
-                ImageShortCutBad.Visibility = Visibility.Hidden;
+                ImageShortCutOK.Visibility = Visibility.Hidden;
+                ImageShortCutBad.Visibility = Visibility.Visible;
             }
 
             if (handler != null)

@@ -49,7 +49,9 @@ namespace elleFen
             TimeSpan idleTimer;
             if (!TimeSpan.TryParse(Settings.Default.AutoHomeDelay, out idleTimer)) idleTimer = new TimeSpan(1, 0, 0);
             GlobalVars.IdleTimer = idleTimer;
-            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.BgColourBrush;
+            // The menu colour of the saved theme, as SetupDialog sets it when a theme is chosen.
+            GlobalVars.MnuBackgroundColour = Settings.Default.ColourTheme == 1 ? SystemColors.MenuColor.ToString() : "#FFD3D3D3";
+            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.MnuBackgroundColourBrush;
 
             InitializeComponent();
             Background = GlobalVars.BgColourBrush;
@@ -295,14 +297,19 @@ namespace elleFen
             setup.Owner = this;
             // The shortcut is let go meanwhile, so that the dialog's test can register it.
             hotKeyHandler.Dispose();
+            string menuColour = GlobalVars.MnuBackgroundColour;
             if (setup.ShowDialog() == true)
             {
                 ShowSites();
                 Background = GlobalVars.BgColourBrush;
                 App.PopKeys = new ActionSet(Settings.Default.PopKey);
             }
-            // The dialog shows a theme while it is chosen; the menu keeps the one saved.
-            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.BgColourBrush;
+            else
+            {
+                // The dialog shows a theme while it is chosen; Cancel puts back the saved one.
+                GlobalVars.MnuBackgroundColour = menuColour;
+            }
+            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.MnuBackgroundColourBrush;
             RegisterPopKey();
         }
 

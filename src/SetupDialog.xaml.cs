@@ -622,7 +622,7 @@ namespace elleFen
                     GlobalVars.MnuHighlightColour = "#FF6B8E23";
                     break;
             }
-            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.TempBgColourBrush;
+            Application.Current.Resources["MenuBackgroundBrush"] = GlobalVars.MnuBackgroundColourBrush;
             Background = GlobalVars.TempBgColourBrush;
             TitleBar1_10.Background = GlobalVars.TempFgColourBrush;
             TitleBar11_20.Background = GlobalVars.TempFgColourBrush;

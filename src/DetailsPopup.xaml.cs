@@ -43,14 +43,14 @@ namespace elleFen
         /// </summary>
         public void AddWarning(string value)
         {
-            System.Text.StringBuilder newName = new System.Text.StringBuilder();
-            newName.Append(this.warningText);
+            System.Text.StringBuilder newText = new System.Text.StringBuilder();
+            newText.Append(this.warningText);
 
             // Contains is ordinal, so a value that differs only in case is appended as new.
-            if (!newName.ToString().Contains(value))
+            if (!newText.ToString().Contains(value))
             {
-                newName.Append(value);
-                this.warningText = newName.ToString();
+                newText.Append(value);
+                this.warningText = newText.ToString();
                 this.OnPropertyChanged("WarningText");
             }
         }
@@ -61,13 +61,13 @@ namespace elleFen
         /// </summary>
         public void ClearWarning(string value)
         {
-            System.Text.StringBuilder newName = new System.Text.StringBuilder();
-            newName.Append(this.warningText);
+            System.Text.StringBuilder newText = new System.Text.StringBuilder();
+            newText.Append(this.warningText);
 
-            if (newName.ToString().Contains(value))
+            if (newText.ToString().Contains(value))
             {
-                newName.Replace(value, "");
-                this.warningText = newName.ToString();
+                newText.Replace(value, "");
+                this.warningText = newText.ToString();
                 this.OnPropertyChanged("WarningText");
             }
         }

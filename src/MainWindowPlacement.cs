@@ -38,11 +38,11 @@ namespace elleFen
                 return;
             }
 
-            byte[] pathMap = encoding.GetBytes(placementXml);
+            byte[] xmlBytes = encoding.GetBytes(placementXml);
             try
             {
                 WINDOWPLACEMENT input;
-                using (MemoryStream memoryStream = new MemoryStream(pathMap))
+                using (MemoryStream memoryStream = new MemoryStream(xmlBytes))
                 {
                     input = (WINDOWPLACEMENT)serializer.Deserialize(memoryStream);
                 }

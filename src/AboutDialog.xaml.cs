@@ -15,9 +15,7 @@ namespace elleFen
             this.InitializeComponent();
 
             // colour the dialog
-            BrushConverter converter = new BrushConverter();
-            SolidColorBrush brush = (converter.ConvertFromString(GlobalVars.BgColour) as SolidColorBrush);
-            this.Background = brush;
+            this.Background = GlobalVars.BgColourBrush;
 
             // get the current assembly version and insert it into the string
 

@@ -12,9 +12,7 @@ namespace elleFen
         public ChgLangDlgBox()
         {
             this.InitializeComponent();
-            var converter = new System.Windows.Media.BrushConverter();
-            var brush = converter.ConvertFromString(GlobalVars.BgColour) as System.Windows.Media.SolidColorBrush;
-            this.Background = brush;
+            this.Background = GlobalVars.BgColourBrush;
             comboBox1.Items.Add("da-DK");
             comboBox1.Items.Add("de-DE");
             comboBox1.Items.Add("en-AU");

@@ -13,9 +13,7 @@ namespace elleFen
         {
             this.InitializeComponent();
 
-            var converter = new System.Windows.Media.BrushConverter();
-            var brush = converter.ConvertFromString(GlobalVars.BgColour) as System.Windows.Media.SolidColorBrush;
-            this.Background = brush;
+            this.Background = GlobalVars.BgColourBrush;
             this.Msg1.Text = Line1;
             this.Msg2.Text = Line2;
             switch (MsgType)

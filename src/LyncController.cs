@@ -431,12 +431,8 @@ namespace elleFen
             // rethrows any sign-out failure on the callback thread.
             if (ar.IsCompleted)
             {
-
-                if (ar.IsCompleted == true)
-                {
-                    // Callback completed normally.
-                    _lyncClient.EndSignOut(ar);
-                }
+                // Callback completed normally.
+                _lyncClient.EndSignOut(ar);
             }
         }
 

@@ -200,8 +200,9 @@ namespace elleFen
 
         private void Timer_Tick(object sender, EventArgs e)
         {
-            // A client that was not found, or that went away, is looked for again.
-            if (_controller.ControllerState != LyncControllerState.lcnsInitialised || _controller.ClientState == LyncClientState.lcsUnknown)
+            // A client that was not found, or that went away (a disconnect leaves the controller
+            // uninitialised), is looked for again.
+            if (_controller.ControllerState != LyncControllerState.lcnsInitialised)
             {
                 _controller.Init();
             }
